@@ -61,12 +61,11 @@ namespace WayfinderConfig
 
             LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, "Testing the connection... ");
 
-            // Both attempts always run; result is false if either one fails, even when the second
-            // one succeeds.
+            // Both attempts always run; a failed first attempt is only logged, and the second one
+            // decides the result.
             if (!SendMessage(ESendType.eGet, "Test Connection", HTTPServerURL + HTTPTestConnection, "", false, ParseConnectionTest))
             {
                 LogMessage(Logger.ELogLevel.eError, Logger.ELogCode.eNetworkTest, "Failed to ping the CMS, HTTP error code " + ErrorMessage);
-                result = false;
             }
 
             // Test again, in case the first connection attempt has to log in

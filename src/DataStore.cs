@@ -85,12 +85,8 @@ namespace WayfinderConfig
         public string Color { get; set; }
         [JsonProperty("date_format")]
         public int DateFormat { get; set; }
-        /// <summary>
-        /// A JSON null here cannot be converted to a non-nullable int, so Newtonsoft throws instead
-        /// of leaving 0.
-        /// </summary>
         [JsonProperty("parent_id")]
-        public int ParentID { get; set; }
+        public int? ParentID { get; set; }
         [JsonProperty("all_roles")]
         public List<JsonRole> Roles;
         [JsonProperty("projects")]

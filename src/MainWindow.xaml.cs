@@ -23,7 +23,11 @@ namespace WayfinderConfig
         {
             InitializeComponent();
             //Do our window sizing properly
-             GetGALNOLINScreen();
+            System.Drawing.Rectangle screen = GetGALNOLINScreen();
+            Left = screen.X;
+            Top = screen.Y;
+            Width = screen.Width;
+            Height = screen.Height;
 
             //Link this window element to the application
             App.CurrentWindow = this;
