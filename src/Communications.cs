@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
 using System.Text;
+using System.Web;
 using System.Windows;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -124,7 +125,7 @@ namespace WayfinderConfig
             if (Username != string.Empty && Password != string.Empty)
             {
                 string request = HTTPServerURL + HTTPLogin;
-                string body = FormatString(HTTPLoginBody, Username, Password);
+                string body = FormatString(HTTPLoginBody, HttpUtility.JavaScriptStringEncode(Username), HttpUtility.JavaScriptStringEncode(Password));
 
                 bRet = SendMessage(ESendType.ePost, "Login", request, body, false, (HttpResponseMessage response) =>
                 {
@@ -213,7 +214,7 @@ namespace WayfinderConfig
         {
             bool bRet = false;
 
-            string org = m_CurrentOrganisation.Name;
+            string org = m_CurrentOrganisation?.Name;
             LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, $"Request Projects ({org})...");
 
             string orgID = Find<JsonOrganisation>(org, m_Organisations, (JsonOrganisation x) => { return x.Name; }, (JsonOrganisation y) => { return y.UUID; });
@@ -266,7 +267,7 @@ namespace WayfinderConfig
             bool bRet = false;
             LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, "Request kiosks...");
             
-            string proj = m_CurrentProject.Name;
+            string proj = m_CurrentProject?.Name;
             string projID = Find<JsonProject>(proj, m_Projects, (JsonProject x) => { return x.Name; }, (JsonProject y) => { return y.UUID; });
             if (proj != string.Empty && projID != string.Empty)
             {
@@ -490,28 +491,28 @@ namespace WayfinderConfig
 
             try
             {
-                RegistryWrite(RegistryKioskName, m_CurrentKiosk.Name);
-                RegistryWrite(RegistryKioskDesc, m_CurrentKiosk.Description);   //kiosk description
-                RegistryWrite(RegistryKioskLocation, @"");          //kiosk location            
-                RegistryWrite(RegistryKioskNotes, string.Format("Configured using the configuration tool version " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString())); //kiosk notes
-                RegistryWrite(RegistryKioskId, m_CurrentKiosk.PlusID);          // PLUS ID
-                RegistryWrite(RegistryCMSId, m_CurrentKiosk.ID);                // Kiosk ID
-                RegistryWrite(RegistryPassword, PWHex(EncryptDecryptPassword(m_LinkResponse.LinkData.kioskPassword)));
-                RegistryWrite(RegistryMode1, @"1");
-                RegistryWrite(RegistryMode2, @"0");
-                RegistryWrite(RegistryMode3, @"1");
-                RegistryWrite(RegistryUpdaterFeedMap, 1);
-                RegistryWrite(RegistryUpdaterFeedConfig, 1);
-                RegistryWrite(RegistryUpdaterFeedProject, 1);
-                RegistryWrite(RegistryUpdaterContactASAP, @"1");
-                RegistryWrite(RegistryUpdaterUseServer, UseServer);
-                RegistryWrite(RegistryKioskClientId, @"");
-                RegistryWrite(RegistryKioskHaspID, @"0");
-                RegistryWrite(RegistryViewerPort, @"0");
-                RegistryWrite(RegistryFTPPort, @"0");
-                RegistryWrite(RegistryAVRPort, @"0");
-                RegistryWrite(RegistryContactFreq, @"180");                     // 180 seconds
-                RegistryWrite(RegistryDecomed, @"0");
+                bRet &= RegistryWrite(RegistryKioskName, m_CurrentKiosk.Name);
+                bRet &= RegistryWrite(RegistryKioskDesc, m_CurrentKiosk.Description ?? "");   //kiosk description
+                bRet &= RegistryWrite(RegistryKioskLocation, @"");          //kiosk location            
+                bRet &= RegistryWrite(RegistryKioskNotes, string.Format("Configured using the configuration tool version " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString())); //kiosk notes
+                bRet &= RegistryWrite(RegistryKioskId, m_CurrentKiosk.PlusID);          // PLUS ID
+                bRet &= RegistryWrite(RegistryCMSId, m_CurrentKiosk.ID);                // Kiosk ID
+                bRet &= RegistryWrite(RegistryPassword, PWHex(EncryptDecryptPassword(m_LinkResponse.LinkData.kioskPassword)));
+                bRet &= RegistryWrite(RegistryMode1, @"1");
+                bRet &= RegistryWrite(RegistryMode2, @"0");
+                bRet &= RegistryWrite(RegistryMode3, @"1");
+                bRet &= RegistryWrite(RegistryUpdaterFeedMap, 1);
+                bRet &= RegistryWrite(RegistryUpdaterFeedConfig, 1);
+                bRet &= RegistryWrite(RegistryUpdaterFeedProject, 1);
+                bRet &= RegistryWrite(RegistryUpdaterContactASAP, @"1");
+                bRet &= RegistryWrite(RegistryUpdaterUseServer, UseServer);
+                bRet &= RegistryWrite(RegistryKioskClientId, @"");
+                bRet &= RegistryWrite(RegistryKioskHaspID, @"0");
+                bRet &= RegistryWrite(RegistryViewerPort, @"0");
+                bRet &= RegistryWrite(RegistryFTPPort, @"0");
+                bRet &= RegistryWrite(RegistryAVRPort, @"0");
+                bRet &= RegistryWrite(RegistryContactFreq, @"180");                     // 180 seconds
+                bRet &= RegistryWrite(RegistryDecomed, @"0");
             }
             catch (Exception e)
             {
@@ -559,7 +560,7 @@ namespace WayfinderConfig
             bool bRet = false;
             try
             {
-                if (!string.IsNullOrEmpty(valueName) && !string.IsNullOrEmpty(valueData))
+                if (!string.IsNullOrEmpty(valueName) && valueData != null)
                 {
                     bRet = RegistryWrite(valueName, valueData, RegistryValueKind.String);
                 }

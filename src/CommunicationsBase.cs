@@ -168,12 +168,12 @@ namespace WayfinderConfig
             {
                 LogMessage(Logger.ELogLevel.eError, Logger.ELogCode.eNetworkError, responseBody);
 
-                // Expects a JSON body with a "message" field; a null or non-object body makes
-                // jsonErr null and the next line throws.
+                // Expects a JSON body with a "message" field; an empty body makes jsonErr null and
+                // leaves the server message out.
                 JsonErrorMessage jsonErr = Newtonsoft.Json.JsonConvert.DeserializeObject<JsonErrorMessage>(responseBody);
 
                 // For a 404 this gives "NotFound (404) - <server message>".
-                m_ErrorMessage = System.String.Format("{0} ({1}) - {2}", response.StatusCode, Convert.ToInt32(response.StatusCode), jsonErr.message);
+                m_ErrorMessage = System.String.Format("{0} ({1}) - {2}", response.StatusCode, Convert.ToInt32(response.StatusCode), jsonErr?.message);
 
                 m_ErrorCode = Logger.ELogCode.eNetworkError;
 
@@ -186,10 +186,11 @@ namespace WayfinderConfig
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.LoadXml(responseBody);
 
-                // Both attributes must be present on the root element, or .Value throws on null.
-                string error = xmlDoc.DocumentElement.Attributes["error"].Value;
+                // A missing attribute on the root element reads as null, so a reply without a
+                // message gives an empty text.
+                string error = xmlDoc.DocumentElement.Attributes["error"]?.Value;
 
-                string message = xmlDoc.DocumentElement.Attributes["message"].Value;
+                string message = xmlDoc.DocumentElement.Attributes["message"]?.Value;
 
                 m_ErrorMessage = string.Format("{0}", message);
 
@@ -289,8 +290,15 @@ namespace WayfinderConfig
                 else
                 {
                     // Failed status codes never reach responseProcessor; the error text comes from
-                    // the reply body instead.
-                    ParseErrorResponse(response);
+                    // the reply body instead, or from the status when that body can't be read.
+                    try
+                    {
+                        ParseErrorResponse(response);
+                    }
+                    catch (Exception exception)
+                    {
+                        ParseErrorResponse(Logger.ELogCode.eBadResponse, string.Format("{0}", response.StatusCode), exception);
+                    }
                 }
             }
             else

@@ -25,9 +25,10 @@ namespace WayfinderConfig
 
         public PageLogin(bool enableErrorState = false)
         {
-            InitializeComponent();
-
+            // Stored first, as OnInitialized runs inside InitializeComponent and applies it.
             m_EnableErrorState = enableErrorState;
+
+            InitializeComponent();
 
             // Pre-filling the boxes from the environment fires the change handlers, so both
             // validation flags can already be set before the page is shown.
@@ -142,8 +143,8 @@ namespace WayfinderConfig
 
         /// <summary>
         /// Returns false for an empty string and for any text holding a run like "{12}" where the
-        /// part between a '{' and the next '}' parses as an Int32; "{abc}" or text with no braces
-        /// passes.
+        /// part between a '{' and the next '}' parses as an Int32, or is a number too large for
+        /// one; "{abc}" or text with no braces passes.
         /// </summary>
         public bool IsStringSafe(string input)
         {
@@ -169,8 +170,6 @@ namespace WayfinderConfig
                     {
                         try
                         {
-                            // Convert.ToInt32 can also throw OverflowException, which this catch
-                            // does not handle; a value like "{99999999999}" escapes the method.
                             Int32 temp = Convert.ToInt32(input.Substring(openBrace+1, closeBrace-openBrace-1));
                             // if exception not thrown, this is a security risk and we need to alert user to change the password
                             stringOk = false;
@@ -178,6 +177,11 @@ namespace WayfinderConfig
                         catch (FormatException)
                         {
                             // An exception was thrown, it wasn't an integer, so our password is safe ...
+                        }
+                        catch (OverflowException)
+                        {
+                            // A number too large for an integer is still a number
+                            stringOk = false;
                         }
                     }
                     location++;

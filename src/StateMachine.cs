@@ -219,9 +219,7 @@ namespace WayfinderConfig
                 case ESteps.eSelectKiosk:
                     List<string> Kiosks = m_Comms.GetKiosks();
                     m_SelectionPage.SetKiosks(Kiosks);
-                    // Needs more than one kiosk to show the list; with exactly one, the selection
-                    // page is filled but not shown.
-                    if (Kiosks.Count > 1)
+                    if (Kiosks.Count >= 1)
                     {
                         MovePage(m_SelectionPage);
                     }
@@ -283,7 +281,18 @@ namespace WayfinderConfig
             {
                 MovePage(new PagePleaseWait(explanation));
             }
-            Task<bool> Thread = new Task<bool> (() => { return lambda(); });
+            Task<bool> Thread = new Task<bool> (() =>
+            {
+                try
+                {
+                    return lambda();
+                }
+                catch (Exception e)
+                {
+                    Logger.LogMessage(Logger.ELogLevel.eError, Logger.ELogCode.eOperation, $"{explanation} threw '{e}'");
+                    return false;
+                }
+            });
             Thread.Start();
 
             // With both awaited, the total time is the longer of the work and one second, e.g. 300
@@ -291,8 +300,8 @@ namespace WayfinderConfig
             Task<bool> Delay = new Task<bool>(() => { System.Threading.Thread.Sleep(1000); return true; });
             Delay.Start();
 
-            // Results[0] is the work result; Results[1] is always true from the delay. An
-            // exception in the work faults WhenAll, and no transition is made.
+            // Results[0] is the work result, false when the work threw; Results[1] is always
+            // true from the delay.
             bool []Results = await Task.WhenAll(new Task<bool>[] {Thread, Delay});
 
             if (true == Results[0])
