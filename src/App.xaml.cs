@@ -16,7 +16,7 @@ namespace WayfinderConfig
         {
             Logger.LogMessage(Logger.ELogLevel.eInfo, Logger.ELogCode.eVersionInformation, String.Format("{0} Version {1} Started",
                 System.Diagnostics.Process.GetCurrentProcess().MainModule.ModuleName,
-                System.Diagnostics.Process.GetCurrentProcess().MainModule.FileVersionInfo.FileVersion), "C:\\Projects\\wayfinder-configuration-tool\\WayfinderConfig\\App.xaml.cs", 20);
+                System.Diagnostics.Process.GetCurrentProcess().MainModule.FileVersionInfo.FileVersion));
             // Shutdown happens once the last window closes; Button_Exit also calls Shutdown
             // directly.
             ShutdownMode = ShutdownMode.OnLastWindowClose;
@@ -41,7 +41,7 @@ namespace WayfinderConfig
 
         static private void Button_Pressed(StateMachine.NextPages.EAction button)
         {
-            Logger.LogMessage(Logger.ELogLevel.eInfo, Logger.ELogCode.eButtonPressed, $"{EnumHelper.GetDescription(button)} button pressed when on step {m_StateMachine.CurrentStep}", "C:\\Projects\\wayfinder-configuration-tool\\WayfinderConfig\\App.xaml.cs", 44);
+            Logger.LogMessage(Logger.ELogLevel.eInfo, Logger.ELogCode.eButtonPressed, $"{EnumHelper.GetDescription(button)} button pressed when on step {m_StateMachine.CurrentStep}");
             m_StateMachine.StepComplete(button);
         }
 
@@ -61,11 +61,11 @@ namespace WayfinderConfig
         {
             if (showConfirmation && MessageBox.Show("Are you sure you want to leave the application before configuration is complete?", "Wayfinder Configuration", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
             {
-                Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eButtonPressed, $"Exit button pressed, but user canceled, when on step {m_StateMachine.CurrentStep}", "C:\\Projects\\wayfinder-configuration-tool\\WayfinderConfig\\App.xaml.cs", 79);
+                Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eButtonPressed, $"Exit button pressed, but user canceled, when on step {m_StateMachine.CurrentStep}");
             }
             else
             {
-                Logger.LogMessage(Logger.ELogLevel.eInfo, Logger.ELogCode.eButtonPressed, $"Exit button pressed when on step {m_StateMachine.CurrentStep}", "C:\\Projects\\wayfinder-configuration-tool\\WayfinderConfig\\App.xaml.cs", 70);
+                Logger.LogMessage(Logger.ELogLevel.eInfo, Logger.ELogCode.eButtonPressed, $"Exit button pressed when on step {m_StateMachine.CurrentStep}");
                 if (null != CurrentWindow)
                 {
                     CurrentWindow.Hide();
@@ -81,14 +81,14 @@ namespace WayfinderConfig
         static public void SetData(List<string> data, string description, ComboBox combo, Action<string> setChoice, Action<PageSelections.EComboBoxChanged> moveAlong, PageSelections.EComboBoxChanged parameter)
         {
             // Checks the count before indexing so an empty list logs "NoData" instead of throwing.
-            Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, $"SetData (data[0] {(data.Count < 1 ? "NoData" : data[0])}, description {description}, comboBox {combo.Name}, ...)", "C:\\Projects\\wayfinder-configuration-tool\\WayfinderConfig\\App.xaml.cs", 84);
+            Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, $"SetData (data[0] {(data.Count < 1 ? "NoData" : data[0])}, description {description}, comboBox {combo.Name}, ...)");
 
             combo.Items.Clear();
 
             //- Check we have some data to display
             if (data.Count < 1)
             {
-                Logger.LogMessage(Logger.ELogLevel.eError, Logger.ELogCode.eBadResponse, $"No data for the {combo.Name} was received", "C:\\Projects\\wayfinder-configuration-tool\\WayfinderConfig\\App.xaml.cs", 88);
+                Logger.LogMessage(Logger.ELogLevel.eError, Logger.ELogCode.eBadResponse, $"No data for the {combo.Name} was received");
             }
             else
             {
@@ -104,9 +104,9 @@ namespace WayfinderConfig
 
         static public string GetAppData(string appKey, string defaultValue)
         {
-            Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, $"GetAppData (appKey {appKey}, defaultValue {defaultValue})", "C:\\Projects\\wayfinder-configuration-tool\\WayfinderConfig\\App.xaml.cs", 113);
+            Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, $"GetAppData (appKey {appKey}, defaultValue {defaultValue})");
             string Result = GetAppDataNoLog(appKey, defaultValue);
-            Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, $"GetAppData (appKey {appKey}, defaultValue {defaultValue}, result {Result}", "C:\\Projects\\wayfinder-configuration-tool\\WayfinderConfig\\App.xaml.cs", 115);
+            Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, $"GetAppData (appKey {appKey}, defaultValue {defaultValue}, result {Result}");
             return Result;
         }
 

@@ -155,7 +155,7 @@ namespace WayfinderConfig
             }
 
             Logger.LogMessage(Logger.ELogLevel.eInfo, Logger.ELogCode.eOperation, 
-                $"Completed step {EnumHelper.GetDescription(m_CurrentStep)} with action {EnumHelper.GetDescription(action)} moving to step {EnumHelper.GetDescription(NextStep)} (retry step is now {EnumHelper.GetDescription(m_RetryStep)})", "C:\\Projects\\wayfinder-configuration-tool\\WayfinderConfig\\StateMachine.cs", 184);
+                $"Completed step {EnumHelper.GetDescription(m_CurrentStep)} with action {EnumHelper.GetDescription(action)} moving to step {EnumHelper.GetDescription(NextStep)} (retry step is now {EnumHelper.GetDescription(m_RetryStep)})");
 
             switch (NextStep)
             {
@@ -210,10 +210,10 @@ namespace WayfinderConfig
                 case ESteps.eSelectProjectWait:
                     if (ESteps.eSelectProjectWait != m_CurrentStep)
                     {
-                        Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, "Requesting kiosks", "C:\\Projects\\wayfinder-configuration-tool\\WayfinderConfig\\StateMachine.cs", 240);
+                        Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, "Requesting kiosks");
                         m_SelectionPage.Lock();
                         TakeAction(false, "Fetching kiosk", () => { return m_Comms.RequestKiosks(); });
-                        Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, "Kiosks requested", "C:\\Projects\\wayfinder-configuration-tool\\WayfinderConfig\\StateMachine.cs", 243);
+                        Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, "Kiosks requested");
                     }
                     break;
                 case ESteps.eSelectKiosk:
@@ -306,12 +306,12 @@ namespace WayfinderConfig
 
             if (true == Results[0])
             {
-                Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, "Thread returned CarryOn", "C:\\Projects\\wayfinder-configuration-tool\\WayfinderConfig\\StateMachine.cs", 342);
+                Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, "Thread returned CarryOn");
                 StepComplete(NextPages.EAction.eCarryOn);
             }
             else
             {
-                Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, "Thread returned Failed", "C:\\Projects\\wayfinder-configuration-tool\\WayfinderConfig\\StateMachine.cs", 347);
+                Logger.LogMessage(Logger.ELogLevel.eDebug, Logger.ELogCode.eGeneralDebug, "Thread returned Failed");
                 StepComplete(NextPages.EAction.eFailed);
             }
             return Results[0];
