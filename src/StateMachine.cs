@@ -43,8 +43,7 @@ namespace WayfinderConfig
         {
             public NextPages(ESteps next=ESteps.eNoPage, ESteps back = ESteps.eNoPage, ESteps carryon = ESteps.eNoPage, ESteps abort = ESteps.eNoPage, ESteps failed = ESteps.eNoPage, ESteps retry = ESteps.eWelcome)
             {
-                // Slots are indexed by EAction, so the fixed indices used by the properties below
-                // must stay in the enum's declaration order.
+                // Slots are indexed by EAction.
                 m_nextSteps[(int)EAction.eNext] = next;
                 m_nextSteps[(int)EAction.eBack] = back;
                 m_nextSteps[(int)EAction.eCarryOn] = carryon;
@@ -63,18 +62,18 @@ namespace WayfinderConfig
                 [Description("Retry")]      eRetry
             }
 
-            public ESteps Next { get { return m_nextSteps[0]; } }
-            public ESteps Back { get { return m_nextSteps[1]; } }
-            public ESteps CarryOn { get { return m_nextSteps[2]; } }
-            public ESteps Abort { get { return m_nextSteps[3]; } }
-            public ESteps Failed { get { return m_nextSteps[4]; } }
-            public ESteps Retry { get { return m_nextSteps[5]; } }
+            public ESteps Next { get { return m_nextSteps[(int)EAction.eNext]; } }
+            public ESteps Back { get { return m_nextSteps[(int)EAction.eBack]; } }
+            public ESteps CarryOn { get { return m_nextSteps[(int)EAction.eCarryOn]; } }
+            public ESteps Abort { get { return m_nextSteps[(int)EAction.eAbort]; } }
+            public ESteps Failed { get { return m_nextSteps[(int)EAction.eFailed]; } }
+            public ESteps Retry { get { return m_nextSteps[(int)EAction.eRetry]; } }
 
             public ESteps Action(EAction action) { return m_nextSteps[(int)action]; }
 
             /// <summary>
             /// Sized from the EAction count so adding an action adds a slot; the constructor and
-            /// the fixed-index properties must be updated with it.
+            /// the properties must be updated with it.
             /// </summary>
             private ESteps[] m_nextSteps = new ESteps[EnumHelper.GetLength<EAction>()];
         }
