@@ -114,7 +114,7 @@ namespace WayfinderConfig
             HTTPLinkKiosk = App.GetAppData("HTTPLink", @"/api/setup/link");
             HTTPReqUSD = App.GetAppData("HTPRequestUSD", @"/wfk/usd/{0}");
 
-            ShowCommisionedKiosks = App.GetAppData("ShowCommisionedKiosks", "0") == "1" ? true : false;
+            ShowCommisionedKiosks = App.GetAppData("ShowCommisionedKiosks", "0") == "1";
         }
 
         public bool Login()
@@ -129,7 +129,7 @@ namespace WayfinderConfig
 
                 bRet = SendMessage(ESendType.ePost, "Login", request, body, false, (HttpResponseMessage response) =>
                 {
-                    IEnumerable<string> respValues = new List<String>() { };
+                    IEnumerable<string> respValues;
 
                     if (response.Headers.TryGetValues("Authorization", out respValues))
                     {
@@ -155,7 +155,6 @@ namespace WayfinderConfig
             bool bRet = false;
 
             string organisationsRequest = HTTPServerURL + HTTPReqOrganisations;
-            string body = FormatString(HTTPLoginBody, Username, Password);
 
             bRet = SendMessage(ESendType.eGet, "Organisations", organisationsRequest, "", true, (HttpResponseMessage response) =>
             {
@@ -182,11 +181,11 @@ namespace WayfinderConfig
 
             if (name != null)
             {
-                var organisation = dataList.Find(match);
+                var item = dataList.Find(match);
 
-                if (organisation != null)
+                if (item != null)
                 {
-                    currentItem = organisation;
+                    currentItem = item;
                 }
             }
 
@@ -220,9 +219,9 @@ namespace WayfinderConfig
             string orgID = Find<JsonOrganisation>(org, m_Organisations, (JsonOrganisation x) => { return x.Name; }, (JsonOrganisation y) => { return y.UUID; });
             if (org != string.Empty && orgID != string.Empty)
             {
-                string organisationsRequest = HTTPServerURL + FormatString(HTTPReqProjects, orgID);
+                string projectsRequest = HTTPServerURL + FormatString(HTTPReqProjects, orgID);
 
-                bRet = SendMessage(ESendType.eGet, "Projects", organisationsRequest, "", true, (HttpResponseMessage response) =>
+                bRet = SendMessage(ESendType.eGet, "Projects", projectsRequest, "", true, (HttpResponseMessage response) =>
                 {
                     var jsonResponse = JsonConvert.DeserializeObject<JsonProjectResponse>(response.Content.ReadAsStringAsync().Result);
                     m_Projects = jsonResponse.Projects;
@@ -271,9 +270,9 @@ namespace WayfinderConfig
             string projID = Find<JsonProject>(proj, m_Projects, (JsonProject x) => { return x.Name; }, (JsonProject y) => { return y.UUID; });
             if (proj != string.Empty && projID != string.Empty)
             {
-                string organisationsRequest = HTTPServerURL + FormatString(HTTPReqKiosks, projID);
+                string kiosksRequest = HTTPServerURL + FormatString(HTTPReqKiosks, projID);
 
-                bRet = SendMessage(ESendType.eGet, "Kiosks", organisationsRequest, "", true, (HttpResponseMessage response) =>
+                bRet = SendMessage(ESendType.eGet, "Kiosks", kiosksRequest, "", true, (HttpResponseMessage response) =>
                 {
                     var jsonResponse = JsonConvert.DeserializeObject<JsonKioskResponse>(response.Content.ReadAsStringAsync().Result);
                     m_Kiosks.Clear();
@@ -345,11 +344,7 @@ namespace WayfinderConfig
         {
             bool WriteTokenToRegistry(string registryName, string token)
             {
-                if(RegistryWrite(registryName, token))
-                {
-                    return true;
-                }
-                return false;
+                return RegistryWrite(registryName, token);
             }
             
             // write the CMS token
@@ -494,7 +489,7 @@ namespace WayfinderConfig
                 bRet &= RegistryWrite(RegistryKioskName, m_CurrentKiosk.Name);
                 bRet &= RegistryWrite(RegistryKioskDesc, m_CurrentKiosk.Description ?? "");   //kiosk description
                 bRet &= RegistryWrite(RegistryKioskLocation, @"");          //kiosk location            
-                bRet &= RegistryWrite(RegistryKioskNotes, string.Format("Configured using the configuration tool version " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString())); //kiosk notes
+                bRet &= RegistryWrite(RegistryKioskNotes, "Configured using the configuration tool version " + Assembly.GetExecutingAssembly().GetName().Version.ToString()); //kiosk notes
                 bRet &= RegistryWrite(RegistryKioskId, m_CurrentKiosk.PlusID);          // PLUS ID
                 bRet &= RegistryWrite(RegistryCMSId, m_CurrentKiosk.ID);                // Kiosk ID
                 bRet &= RegistryWrite(RegistryPassword, PWHex(EncryptDecryptPassword(m_LinkResponse.LinkData.kioskPassword)));

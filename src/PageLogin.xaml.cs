@@ -170,7 +170,7 @@ namespace WayfinderConfig
                     {
                         try
                         {
-                            Int32 temp = Convert.ToInt32(input.Substring(openBrace+1, closeBrace-openBrace-1));
+                            Convert.ToInt32(input.Substring(openBrace+1, closeBrace-openBrace-1));
                             // if exception not thrown, this is a security risk and we need to alert user to change the password
                             stringOk = false;
                         }
