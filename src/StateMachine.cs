@@ -280,7 +280,7 @@ namespace WayfinderConfig
             {
                 MovePage(new PagePleaseWait(explanation));
             }
-            Task<bool> Thread = new Task<bool> (() =>
+            Task<bool> Work = new Task<bool> (() =>
             {
                 try
                 {
@@ -292,7 +292,7 @@ namespace WayfinderConfig
                     return false;
                 }
             });
-            Thread.Start();
+            Work.Start();
 
             // With both awaited, the total time is the longer of the work and one second, e.g. 300
             // ms work still waits 1000 ms.
@@ -301,7 +301,7 @@ namespace WayfinderConfig
 
             // Results[0] is the work result, false when the work threw; Results[1] is always
             // true from the delay.
-            bool []Results = await Task.WhenAll(new Task<bool>[] {Thread, Delay});
+            bool []Results = await Task.WhenAll(new Task<bool>[] {Work, Delay});
 
             if (true == Results[0])
             {
