@@ -72,19 +72,19 @@ namespace WayfinderConfig
             // WorkingArea excludes the taskbar.
             var main_win = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(this).Handle).WorkingArea;
 
-            string temp_h = Environment.GetEnvironmentVariable("GALNOLIN_ScreenHeight");
-            string temp_w = Environment.GetEnvironmentVariable("GALNOLIN_ScreenWidth");
+            string screen_h = Environment.GetEnvironmentVariable("GALNOLIN_ScreenHeight");
+            string screen_w = Environment.GetEnvironmentVariable("GALNOLIN_ScreenWidth");
             string offset_h = Environment.GetEnvironmentVariable("GALNOLIN_ScreenOffsetH");
             string offset_v = Environment.GetEnvironmentVariable("GALNOLIN_ScreenOffsetV");
 
             // All four variables must be set to override the screen; if any is missing, the
             // working area is used.
-            if (temp_h != null && temp_w != null && offset_h != null && offset_v != null) {
+            if (screen_h != null && screen_w != null && offset_h != null && offset_v != null) {
                 try {
                     main_win.X = Convert.ToInt32(offset_h);
                     main_win.Y = Convert.ToInt32(offset_v);
-                    main_win.Width = Convert.ToInt32(temp_w);
-                    main_win.Height = Convert.ToInt32(temp_h);
+                    main_win.Width = Convert.ToInt32(screen_w);
+                    main_win.Height = Convert.ToInt32(screen_h);
                     return main_win;
                 }
                 catch (Exception) {
